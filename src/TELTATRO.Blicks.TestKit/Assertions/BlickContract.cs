@@ -28,7 +28,7 @@ public static class BlickContract
     public static void AssertValid(IBlick blick)
     {
         // Name is checked first because every later message quotes it.
-        Assert.That(blick.Name, Is.Not.Null.And.Not.Empty, $"IBlick.Name must not be null or empty (type: {((object)blick).GetType().FullName}).");
+        Assert.That(blick.Name, Is.Not.Null.And.Not.Empty, $"IBlick.Name must not be null or empty (type: {blick.GetType().FullName}).");
         AssertVersionValid(blick);
         AssertGroupValid(blick);
         AssertNavItemsValid(blick);
@@ -53,7 +53,7 @@ public static class BlickContract
     {
         // Materialised once so a lazy enumerable is not run again during the checks. A null result
         // fails the assert rather than throwing.
-        List<BlickNavItem>? navItems = blick.GetNavItems()?.ToList<BlickNavItem>();
+        List<BlickNavItem>? navItems = blick.GetNavItems()?.ToList();
         Assert.That(navItems, Is.Not.Null, $"IBlick.GetNavItems() returned null on Blick '{blick.Name}'; return an empty enumerable instead.");
         foreach (BlickNavItem item in navItems!)
         {
@@ -74,9 +74,9 @@ public static class BlickContract
     {
         if (item.Children == null)
         {
-            return ;
+            return;
         }
-        foreach (BlickNavItem child in item.Children!)
+        foreach (BlickNavItem child in item.Children)
         {
             Assert.That(child.Label, Is.Not.Null.And.Not.Empty, $"BlickNavItem child Label must not be null or empty (Blick: '{blickName}', parent: '{item.Label}').");
             if (child.Route != null)
@@ -88,7 +88,7 @@ public static class BlickContract
 
     private static void AssertWidgetsValid(IBlick blick)
     {
-        List<BlickWidget>? widgets = blick.GetWidgets()?.ToList<BlickWidget>();
+        List<BlickWidget>? widgets = blick.GetWidgets()?.ToList();
         Assert.That(widgets, Is.Not.Null, $"IBlick.GetWidgets() returned null on Blick '{blick.Name}'; return an empty enumerable instead.");
         foreach (BlickWidget widget in widgets!)
         {

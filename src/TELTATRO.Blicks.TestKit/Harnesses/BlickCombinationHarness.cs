@@ -36,16 +36,16 @@ public static class BlickCombinationHarness
         {
             BlickName = loaded.Blick.Name,
             Routes = CollectRoutes(loaded)
-        }).ToList().SelectMany(entry => entry.Routes.Select(route => (RouteTemplate: route, entry.BlickName))).GroupBy(entry => entry.RouteTemplate, StringComparer.OrdinalIgnoreCase).Where(group => group.Count() > 1).ToList();
+        }).SelectMany(entry => entry.Routes.Select(route => (RouteTemplate: route, entry.BlickName))).GroupBy(entry => entry.RouteTemplate, StringComparer.OrdinalIgnoreCase).Where(group => group.Count() > 1).ToList();
         if (collisions.Count == 0)
         {
-            return ;
+            return;
         }
         var details = collisions.Select(group => {
             var owners = string.Join(", ", group.Select(entry => "'" + entry.BlickName + "'"));
             return "  Route '" + group.Key + "' is registered by multiple Blicks: " + owners;
         });
-        Assert.Fail(("Route collision detected in the selected Blick set — these routes are registered by more than one Blick:\n" + string.Join("\n", details)) + "\nA route must belong to exactly one Blick. Fix the duplicate before promoting this selection.");
+        Assert.Fail("Route collision detected in the selected Blick set — these routes are registered by more than one Blick:\n" + string.Join("\n", details) + "\nA route must belong to exactly one Blick. Fix the duplicate before promoting this selection.");
     }
 
     private static IReadOnlyList<string> CollectRoutes(LoadedBlick loaded)
@@ -59,11 +59,11 @@ public static class BlickCombinationHarness
                 // whichever loaded copy of the ASP.NET Core assembly the Blick was built against.
                 if (!string.Equals(attribute.GetType().FullName, "Microsoft.AspNetCore.Components.RouteAttribute", StringComparison.Ordinal))
                 {
-                    continue ;
+                    continue;
                 }
                 // Template is read by reflection for the same reason. Null or empty templates are
                 // skipped, and inherited attributes are not collected.
-                if ((attribute.GetType().GetProperty("Template")?.GetValue(attribute) is string template) && !string.IsNullOrEmpty(template))
+                if (attribute.GetType().GetProperty("Template")?.GetValue(attribute) is string template && !string.IsNullOrEmpty(template))
                 {
                     routes.Add(template);
                 }
@@ -81,8 +81,8 @@ public static class BlickCombinationHarness
         // is listed as not loaded even if it did load.
         IEnumerable<string> loadedNames = set.Loaded.Select(loaded => loaded.Assembly.GetName().Name ?? string.Empty);
         List<string> missing = requestedNames.Except(loadedNames, StringComparer.OrdinalIgnoreCase).ToList();
-        string missingText = (missing.Count > 0) ? (" Did not load: " + string.Join(", ", missing) + ".") : string.Empty;
-        string unresolvedText = (set.Unresolved.Count > 0) ? ("\nUnresolved: " + string.Join("; ", set.Unresolved)) : string.Empty;
+        string missingText = missing.Count > 0 ? " Did not load: " + string.Join(", ", missing) + "." : string.Empty;
+        string unresolvedText = set.Unresolved.Count > 0 ? "\nUnresolved: " + string.Join("; ", set.Unresolved) : string.Empty;
         return $"LoadedBlickSet is not ready after loading {requestedNames.Count} selected Blick " + $"version(s). Loaded {set.Loaded.Count}, unresolved {set.Unresolved.Count}." + $"{missingText}{unresolvedText}";
     }
 }

@@ -22,7 +22,7 @@ public static class BlickLoadHarness
     /// </summary>
     public static Task<LoadedBlickSet> Load(IEnumerable<(string BlickName, string Version)> items, string packageDirectory, string testTempDir, IErrorLogger? logger = null, bool failFast = true)
     {
-        return Load(SelectedVersions.Of(items.Select(e => (e.BlickName, e.Version)).ToArray()), packageDirectory, testTempDir, logger, failFast);
+        return Load(SelectedVersions.Of(items.ToArray()), packageDirectory, testTempDir, logger, failFast);
     }
 
     public static Task<LoadedBlickSet> Load(SelectedVersions selectedVersions, string packageDirectory, string testTempDir, IErrorLogger? logger = null, bool failFast = true)
