@@ -1,4 +1,3 @@
-using System.Reflection;
 using TELTATRO.Blicks.Contracts;
 using NUnit.Framework;
 using NuGetVersion = NuGet.Versioning.NuGetVersion;

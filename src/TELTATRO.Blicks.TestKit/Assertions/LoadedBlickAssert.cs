@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Runtime.Loader;
 using TELTATRO.Blicks.Contracts;
 using TELTATRO.Blicks.Resolver.Loading;

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using TELTATRO.Blicks.Resolver;
 using TELTATRO.Blicks.Resolver.Loading;
 using TELTATRO.Blicks.Resolver.Selection;
