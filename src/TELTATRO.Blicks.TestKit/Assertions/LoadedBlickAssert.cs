@@ -28,7 +28,7 @@ public static class LoadedBlickAssert
 
     /// <summary>
     ///     Asserts the Blick loaded into its own <see cref="BlickLoadContext" /> (never the default context) —
-    ///     the Blick V2 isolation contract (FR-005).
+    ///     the Blick V2 isolation contract.
     /// </summary>
     public static void IsIsolated(LoadedBlick loaded)
     {
@@ -57,7 +57,7 @@ public static class LoadedBlickAssert
             "The IBlick contract assembly must remain in the default AssemblyLoadContext to preserve single type identity.");
     }
 
-    /// <summary>Asserts <see cref="IBlick.Version" /> returns a non-empty value (FR-001).</summary>
+    /// <summary>Asserts <see cref="IBlick.Version" /> returns a non-empty value.</summary>
     public static void HasVersion(LoadedBlick loaded)
     {
         Assert.That(loaded.Version, Is.Not.Null.And.Not.Empty,
@@ -66,7 +66,7 @@ public static class LoadedBlickAssert
 
     /// <summary>
     ///     Asserts the Blick ships at least one routable component — a type carrying a Microsoft.AspNetCore.Components
-    ///     route attribute. A Blick with no routable components cannot be navigated to (FR-007).
+    ///     route attribute. A Blick with no routable components cannot be navigated to.
     /// </summary>
     public static void HasRoutes(LoadedBlick loaded)
     {
@@ -81,7 +81,7 @@ public static class LoadedBlickAssert
 
     /// <summary>
     ///     Asserts invoking <see cref="IBlick.ConfigureServices" /> against a throwaway
-    ///     <see cref="ServiceCollection" /> does not throw (FR-002).
+    ///     <see cref="ServiceCollection" /> does not throw.
     /// </summary>
     public static void ConfigureServicesSucceeds(LoadedBlick loaded)
     {
@@ -117,7 +117,7 @@ public static class LoadedBlickAssert
     /// <summary>
     ///     Asserts a Blick type and its assembly landed in the Blick's own <see cref="BlickLoadContext" />, and that
     ///     the same assembly is NOT resolvable from the default context — i.e. its private dependencies did not
-    ///     leak into the shared context (Blick V2 isolation, FR-005).
+    ///     leak into the shared context (Blick V2 isolation).
     /// </summary>
     public static void TypeIsPrivateToBlick(LoadedBlick loaded, Type type)
     {
