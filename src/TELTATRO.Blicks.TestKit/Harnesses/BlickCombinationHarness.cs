@@ -83,6 +83,6 @@ public static class BlickCombinationHarness
         List<string> missing = requestedNames.Except(loadedNames, StringComparer.OrdinalIgnoreCase).ToList();
         string missingText = missing.Count > 0 ? " Did not load: " + string.Join(", ", missing) + "." : string.Empty;
         string unresolvedText = set.Unresolved.Count > 0 ? "\nUnresolved: " + string.Join("; ", set.Unresolved) : string.Empty;
-        return $"LoadedBlickSet is not ready after loading {requestedNames.Count} selected Blick " + $"version(s). Loaded {set.Loaded.Count}, unresolved {set.Unresolved.Count}." + $"{missingText}{unresolvedText}";
+        return $"LoadedBlickSet is not ready after loading {requestedNames.Count} selected Blick version(s). Loaded {set.Loaded.Count}, unresolved {set.Unresolved.Count}.{missingText}{unresolvedText}";
     }
 }
