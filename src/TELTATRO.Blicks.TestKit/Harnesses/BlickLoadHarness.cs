@@ -8,7 +8,7 @@ using TELTATRO.Common.Logging;
 namespace TELTATRO.Blicks.TestKit.Harnesses;
 
 /// <summary>
-/// Creates up a BlickResolver under a test's temp directory (isolated cache + layout) and runs it.
+/// Sets up a BlickResolver under a test's temp directory (isolated cache + layout) and runs it.
 /// </summary>
 public static class BlickLoadHarness
 {
